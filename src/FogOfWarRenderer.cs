@@ -307,12 +307,12 @@ public class FogOfWarRenderer : MonoBehaviour
     /// Samples the GPU texture through a one-pixel readback each call, which stalls until rendering
     /// finishes; team 1 reads the player texture, any other value reads the enemy one.
     /// </summary>
-    public bool IsPositionVisible(Vector3 worldPos, int team)
+    public bool IsPositionVisible(Vector3 worldPos, int detectedByTeam)
     {
         Vector2 uv = WorldToUV(worldPos);
         if (uv.x < 0 || uv.x > 1 || uv.y < 0 || uv.y > 1) return false;
 
-        RenderTexture.active = team == 1 ? visibilityTexturePlayer : visibilityTextureEnemy;
+        RenderTexture.active = detectedByTeam == 1 ? visibilityTexturePlayer : visibilityTextureEnemy;
         Texture2D tex = new Texture2D(1, 1);
         tex.ReadPixels(new Rect(uv.x * textureSize, uv.y * textureSize, 1, 1), 0, 0);
         tex.Apply();

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public interface ICommandable
+{
+    void MoveTo(Vector3 target);
+    void Gather(ResourceZone zone);
+}

@@ -1,0 +1,5 @@
+public interface IHoverable : ITooltipProvider
+{
+    void OnHoverEnter();
+    void OnHoverExit();
+}

@@ -1,0 +1,4 @@
+public interface ITooltipProvider
+{
+    string GetTooltipText();
+}

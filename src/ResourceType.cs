@@ -1,0 +1,1 @@
+public enum ResourceType { Nectar, Meat, Wood, Stone }
