@@ -347,10 +347,9 @@ public class FogOfWarRenderer : MonoBehaviour
 
     public void RevealAllForTeam(int team)
     {
-        // Overwrites the shared clear buffer with white, so every later visibility pass also
-        // starts fully lit for both teams; the fog no longer hides anything after this is called.
-        for (int i = 0; i < clearPixels.Length; i++) clearPixels[i] = Color.white;
-        drawTexture.SetPixels(clearPixels);
+        Color[] litPixels = new Color[clearPixels.Length];
+        for (int i = 0; i < litPixels.Length; i++) litPixels[i] = Color.white;
+        drawTexture.SetPixels(litPixels);
         drawTexture.Apply();
 
         if (team == 1)

@@ -35,6 +35,16 @@ public class GatherAbility : Ability
         zoneInside = null;
     }
 
+    // A corpse is a trigger, so the unit walks into it and collects it.
+    void OnTriggerEnter(Collider other)
+    {
+        Corpse corpse = other.GetComponent<Corpse>();
+        if (corpse != null)
+        {
+            corpse.Collect();
+        }
+    }
+
     public override void UpdateAbility()
     {
         if (!IsGathering) return;

@@ -65,7 +65,8 @@ public class ResourceZone : MonoBehaviour, ITooltipProvider
         if (enableRegen && currentAmount < maxAmount)
         {
             // An empty patch adds nothing until regenDelay seconds have passed, then adds
-            // regenAmount and waits another full delay before the next step.
+            // regenAmount and waits another full delay before the next step; a patch that is not
+            // empty adds regenAmount every second.
             if (currentAmount <= 0)
             {
                 regenTimer += Time.deltaTime;
@@ -78,10 +79,13 @@ public class ResourceZone : MonoBehaviour, ITooltipProvider
             }
             else
             {
-                regenTimer = 0;
-                currentAmount += Mathf.RoundToInt(regenAmount * Time.deltaTime);
-                currentAmount = Mathf.Min(currentAmount, maxAmount);
-                UpdateVisuals();
+                regenTimer += Time.deltaTime;
+                if (regenTimer >= 1f)
+                {
+                    regenTimer = 0;
+                    currentAmount = Mathf.Min(currentAmount + regenAmount, maxAmount);
+                    UpdateVisuals();
+                }
             }
         }
     }

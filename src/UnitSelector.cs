@@ -24,6 +24,7 @@ public class UnitSelector : MonoBehaviour
     private Texture2D boxTexture;
     private Texture2D borderTexture;
     private Camera mainCamera;
+    private GameObject hoveredObject;
 
     public int playerTeam = 1;
     public System.Action<List<GameObject>> OnSelectionChanged;
@@ -54,6 +55,8 @@ public class UnitSelector : MonoBehaviour
 
     void Update()
     {
+        UpdateHover();
+
         // Guards against re-entry while a mouse-up is being handled.
         if (isProcessing) return;
         
@@ -102,6 +105,35 @@ public class UnitSelector : MonoBehaviour
         }
     }
     
+    /// <summary>
+    /// Tracks the object under the mouse; when it changes, the old one gets its hover exit and the
+    /// tooltip hides, and the new one gets its hover enter and, if it provides one, the tooltip.
+    /// </summary>
+    void UpdateHover()
+    {
+        if (mainCamera == null) return;
+
+        RaycastHit hit;
+        GameObject hovered = Physics.Raycast(mainCamera.ScreenPointToRay(Input.mousePosition), out hit, 100f) ? hit.collider.gameObject : null;
+        if (hovered == hoveredObject) return;
+
+        if (hoveredObject != null)
+        {
+            hoveredObject.GetComponent<IHoverable>()?.OnHoverExit();
+            hoveredObject.GetComponent<ResourceZone>()?.SetHovered(false);
+        }
+        if (Tooltip.Instance != null) Tooltip.Instance.Hide();
+
+        hoveredObject = hovered;
+        if (hovered == null) return;
+
+        hovered.GetComponent<IHoverable>()?.OnHoverEnter();
+        hovered.GetComponent<ResourceZone>()?.SetHovered(true);
+        ITooltipProvider provider = hovered.GetComponent<ITooltipProvider>();
+        if (provider != null && Tooltip.Instance != null)
+            Tooltip.Instance.Show(provider.GetTooltipText(), hovered);
+    }
+
     void SelectSingleUnitAtMouse()
     {
         if (mainCamera == null) return;
