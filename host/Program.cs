@@ -17,7 +17,32 @@ public static class Program
 
     public static void Main(string[] args)
     {
-        fogDebug = args.Contains("--fog-debug");
+        Start(args.Contains("--fog-debug"));
+
+        string line;
+        while ((line = Console.ReadLine()) != null) Command(line);
+    }
+
+    /// <summary>Plays one input command line; `#` starts a comment.</summary>
+    public static void Command(string line)
+    {
+        int hash = line.IndexOf('#');
+        string[] w = (hash >= 0 ? line.Substring(0, hash) : line).Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+        if (w.Length == 0) return;
+        try
+        {
+            Execute(w);
+        }
+        catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException)
+        {
+            Console.WriteLine($"> bad arguments: {line.Trim()}");
+        }
+    }
+
+    /// <summary>Registers the prefabs, the Corpse resource and scene 0, loads it and runs the first frame.</summary>
+    public static void Start(bool withFogDebug = false)
+    {
+        fogDebug = withFogDebug;
         Screen.width = 1280;
         Screen.height = 720;
         antWorker = UnitPrefab<Worker>("Worker", new Color(0.35f, 0.2f, 0.1f));
@@ -34,22 +59,6 @@ public static class Program
         Random.InitState(12345);
         Engine.LoadScene(0);
         Engine.Frame(); // the first frame is drawn before the player can act
-
-        string line;
-        while ((line = Console.ReadLine()) != null)
-        {
-            int hash = line.IndexOf('#');
-            string[] w = (hash >= 0 ? line.Substring(0, hash) : line).Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
-            if (w.Length == 0) continue;
-            try
-            {
-                Execute(w);
-            }
-            catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException)
-            {
-                Console.WriteLine($"> bad arguments: {line.Trim()}");
-            }
-        }
     }
 
     static void Execute(string[] w)
