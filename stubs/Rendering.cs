@@ -52,8 +52,8 @@ namespace UnityEngine
 
         public void Apply() => uploaded = (Color[])pixels.Clone();
 
-        // Copies the rect of RenderTexture.active (pixels, y up) to (destX, destY); the part of the
-        // rect outside the source is skipped, as Unity clips an out-of-bounds read.
+        // Copies the rect of RenderTexture.active (pixels, y up) to (destX, destY); a read past the
+        // source's edge takes the edge pixel.
         public void ReadPixels(Rect source, int destX, int destY)
         {
             RenderTexture src = RenderTexture.active;
@@ -62,8 +62,7 @@ namespace UnityEngine
             for (int y = 0; y < (int)source.height; y++)
                 for (int x = 0; x < (int)source.width; x++)
                 {
-                    int fx = sx + x, fy = sy + y;
-                    if (fx < 0 || fy < 0 || fx >= src.width || fy >= src.height) continue;
+                    int fx = Math.Clamp(sx + x, 0, src.width - 1), fy = Math.Clamp(sy + y, 0, src.height - 1);
                     SetPixel(destX + x, destY + y, src.pixels[fy * src.width + fx]);
                 }
         }
