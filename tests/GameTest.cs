@@ -20,6 +20,11 @@ public abstract class GameTest
 
     protected static void Wait(float seconds) => Engine.Run(seconds);
 
+    protected static void StopEnemyAI() => Find<EnemyAI>("EnemyAI").enabled = false;
+
+    protected static T Spawn<T>(GameObject prefab, float x, float z) where T : Component =>
+        Object.Instantiate(prefab, new Vector3(x, 0f, z), Quaternion.identity).GetComponent<T>();
+
     /// <summary>Plays a host input command at the screen point of a world position.</summary>
     protected static void Mouse(string command, Vector3 world)
     {
