@@ -32,13 +32,10 @@ namespace UnityEngine
         public Vector3 ClosestPoint(Vector3 position)
         {
             Shape(out Vector3 min, out Vector3 max, out float r);
-            Vector3 c = new Vector3(System.Math.Clamp(position.x, min.x, max.x), System.Math.Clamp(position.y, min.y, max.y),
-                System.Math.Clamp(position.z, min.z, max.z));
-            float dx = position.x - c.x, dy = position.y - c.y, dz = position.z - c.z;
-            float d = System.MathF.Sqrt(dx * dx + dy * dy + dz * dz);
-            if (d <= r) return position;
-            float k = r / d;
-            return new Vector3(c.x + dx * k, c.y + dy * k, c.z + dz * k);
+            Vector3 c = new Vector3(Mathf.Clamp(position.x, min.x, max.x), Mathf.Clamp(position.y, min.y, max.y),
+                Mathf.Clamp(position.z, min.z, max.z));
+            Vector3 d = position - c;
+            return d.magnitude <= r ? position : c + d.normalized * r;
         }
 
         internal bool Overlaps(Collider other)
@@ -172,9 +169,7 @@ namespace UnityEngine
         {
             hit = default;
             Vector3 o = ray.origin, d = ray.direction;
-            float len = System.MathF.Sqrt(d.x * d.x + d.y * d.y + d.z * d.z);
-            if (len <= 0f) return false;
-            d = new Vector3(d.x / len, d.y / len, d.z / len);
+            if (d == Vector3.zero) return false;
             Collider best = null;
             float bestT = maxDistance;
             foreach (Collider c in Live())
@@ -183,7 +178,7 @@ namespace UnityEngine
                 if (t >= 0f && t <= bestT) { if (best is null || t < bestT) { best = c; bestT = t; } }
             }
             if (best is null) return false;
-            hit = new RaycastHit { collider = best, point = new Vector3(o.x + d.x * bestT, o.y + d.y * bestT, o.z + d.z * bestT), distance = bestT };
+            hit = new RaycastHit { collider = best, point = ray.GetPoint(bestT), distance = bestT };
             return true;
         }
 
@@ -195,9 +190,7 @@ namespace UnityEngine
             foreach (Collider c in Live())
             {
                 if ((layerMask & (1 << c.gameObject.layer)) == 0) continue;
-                Vector3 p = c.ClosestPoint(center);
-                float dx = p.x - center.x, dy = p.y - center.y, dz = p.z - center.z;
-                if (dx * dx + dy * dy + dz * dz <= radius * radius) result.Add(c);
+                if ((c.ClosestPoint(center) - center).sqrMagnitude <= radius * radius) result.Add(c);
             }
             return result.ToArray();
         }
