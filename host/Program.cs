@@ -198,10 +198,11 @@ public static class Program
 
         new GameObject("FogOfWar").AddComponent<FogOfWarRenderer>().showDebug = fogDebug;
 
-        Queen queen = Body("Queen", new Vector3(-30f, 0f, 0f), Vector3.one, new Color(0.6f, 0.3f, 0.1f), typeof(BoxCollider)).AddComponent<Queen>();
+        Queen queen = Body("Queen", new Vector3(-30f, 1f, 0f), new Vector3(1f, 2f, 1f), new Color(0.6f, 0.3f, 0.1f), typeof(BoxCollider)).AddComponent<Queen>();
         queen.team = 1;
+        queen.maxHealth = 300;
         (queen.workerPrefab, queen.soldierPrefab, queen.scoutPrefab) = (antWorker, antSoldier, antScout);
-        HumanBase humanBase = Body("HumanBase", new Vector3(30f, 0f, 0f), Vector3.one, new Color(0.3f, 0.4f, 0.9f), typeof(BoxCollider)).AddComponent<HumanBase>();
+        HumanBase humanBase = Body("HumanBase", new Vector3(30f, 1f, 0f), new Vector3(1f, 2f, 1f), new Color(0.3f, 0.4f, 0.9f), typeof(BoxCollider)).AddComponent<HumanBase>();
         humanBase.team = 2;
         (humanBase.workerPrefab, humanBase.soldierPrefab, humanBase.scoutPrefab) = (humanPeasant, humanSoldier, humanScout);
 

@@ -40,6 +40,15 @@ public class HumanPeasant : BaseUnit
         vision.visionRadius = 12f;
         vision.team = 2;
 
+        // Hidden in the player's fog, as Worker's set-up adds it.
+        UnitVisibilityController visibility = gameObject.GetComponent<UnitVisibilityController>();
+        if (visibility == null)
+        {
+            visibility = gameObject.AddComponent<UnitVisibilityController>();
+        }
+        visibility.team = 1;
+        visibility.checkInterval = 0.3f;
+
         gatherAbility.OnInventoryFull += OnInventoryFull;
     }
 

@@ -51,7 +51,9 @@ public class JobTests : GameTest
         HumanSoldier soldier = humanBase.SpawnSoldier().GetComponent<HumanSoldier>();
         Assert.Equal(2, soldier.team);
         Assert.InRange(Vector3.Distance(soldier.transform.position, humanBase.transform.position), 0.5f, 5f);
-        Assert.Equal(1, humanBase.currentPopulation);
+        // The ring search finds free points, so the next unit stands elsewhere.
+        Assert.NotEqual(soldier.transform.position, humanBase.SpawnSoldier().transform.position);
+        Assert.Equal(2, humanBase.currentPopulation);
         humanBase.DepositResources(wood: 7);
         Assert.Equal(27, GameManager.Instance.Wood);
     }
@@ -202,11 +204,14 @@ public class JobTests : GameTest
     {
         StopEnemyAI();
         HumanSoldier enemy = Spawn<HumanSoldier>(Find<HumanBase>("HumanBase").soldierPrefab, 15f, 0f);
+        HumanPeasant peasant = Spawn<HumanPeasant>(Find<HumanBase>("HumanBase").workerPrefab, 15f, 2f);
         Wait(0.5f);
-        Assert.False(enemy.GetComponent<Renderer>().enabled || enemy.GetComponent<Collider>().enabled);
+        foreach (Component unit in new Component[] { enemy, peasant })
+            Assert.False(unit.GetComponent<Renderer>().enabled || unit.GetComponent<Collider>().enabled);
         Spawn<Scout>(Find<Queen>("Queen").scoutPrefab, 5f, 0f);
         Wait(0.7f);
-        Assert.True(enemy.GetComponent<Renderer>().enabled && enemy.GetComponent<Collider>().enabled);
+        foreach (Component unit in new Component[] { enemy, peasant })
+            Assert.True(unit.GetComponent<Renderer>().enabled && unit.GetComponent<Collider>().enabled);
     }
 
     [Fact]
@@ -218,7 +223,7 @@ public class JobTests : GameTest
         Mouse("move", queen.transform.position);
         Assert.True(tip.tooltipPanel.activeSelf);
         string before = tip.tooltipText.text;
-        Assert.StartsWith("Королева", before);
+        Assert.Equal("Королева\nHP: 300/300", before);
         queen.TakeDamage(10);
         Wait(0.6f);
         Assert.NotEqual(before, tip.tooltipText.text);

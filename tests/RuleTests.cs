@@ -177,9 +177,10 @@ public class CombatRules : RuleTest
         StopEnemyAI();
         Vector3 centre = HumanBase.transform.position;
         GameObject prefab = Queen.soldierPrefab;
-        // Both start just inside the ring (radius 0.5 + range 2), well away from the slots at 0° and 30°.
-        Soldier first = Spawn<Soldier>(prefab, centre.x, 2.1f);
-        Soldier second = Spawn<Soldier>(prefab, centre.x - 0.36f, 2.07f);
+        // Both start just inside the ring (radius 0.5 + range 2, from the base's centre 1 above the
+        // ground), well away from the slots at 0° and 30°.
+        Soldier first = Spawn<Soldier>(prefab, centre.x, 1.85f);
+        Soldier second = Spawn<Soldier>(prefab, centre.x - 0.32f, 1.82f);
         Wait(0.02f);
         first.AttackTarget(HumanBase);
         second.AttackTarget(HumanBase);
@@ -191,7 +192,7 @@ public class CombatRules : RuleTest
 
         // Leaving frees the slot for the next attacker.
         first.MoveTo(new Vector3(40f, 0f, 20f));
-        Soldier third = Spawn<Soldier>(prefab, centre.x, -2.1f);
+        Soldier third = Spawn<Soldier>(prefab, centre.x, -1.85f);
         Wait(0.02f);
         third.AttackTarget(HumanBase);
         Wait(2f);
