@@ -47,7 +47,8 @@ public class AttackAbility : Ability, IAttackAbility
     /// </summary>
     void ReleaseAngle()
     {
-        if (currentTarget != null && hasAngle)
+        // A destroyed target compares equal to null, yet its slot must still be released.
+        if (!ReferenceEquals(currentTarget, null) && hasAngle)
         {
             if (occupiedAngles.ContainsKey(currentTarget))
             {
@@ -192,9 +193,9 @@ public class AttackAbility : Ability, IAttackAbility
     Vector3 GetPositionOnCircle(Entity target, float radius)
     {
         Vector3 targetPos = target.transform.position;
-        // Before a slot is held, each call picks a new random angle, so the approach destination
-        // jumps each frame until the unit gets within 0.5 of the ring.
-        float angle = (hasAngle ? myAngle : Random.Range(0f, 360f)) * Mathf.Deg2Rad;
+        // Before a slot is held, the unit heads for the nearest point of the ring, on its own side.
+        Vector3 unitPos = unit.transform.position;
+        float angle = hasAngle ? myAngle * Mathf.Deg2Rad : Mathf.Atan2(unitPos.z - targetPos.z, unitPos.x - targetPos.x);
         Vector3 dir = new Vector3(Mathf.Cos(angle), 0, Mathf.Sin(angle));
         Vector3 surfacePoint = targetPos + dir * radius;
         // Y is forced to 0, so this assumes ground level; SampleNavMeshPosition then snaps the

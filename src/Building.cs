@@ -16,6 +16,7 @@ public abstract class Building : Entity, ISelectable, IHoverable
     protected int currentHealth;
     protected Renderer buildingRenderer;
     protected Color originalColor;
+    private bool isSelected;
 
     protected virtual void Start()
     {
@@ -67,9 +68,8 @@ public abstract class Building : Entity, ISelectable, IHoverable
 
         buildingRenderer.material.color = Color.red;
         yield return new WaitForSeconds(0.1f);
-        // This restores the unselected colour, even if the building is currently selected and
-        // showing yellow.
-        buildingRenderer.material.color = originalColor;
+        // A selected building goes back to its selection highlight.
+        buildingRenderer.material.color = isSelected ? Color.yellow : originalColor;
     }
 
     public override void Die()
@@ -84,6 +84,7 @@ public abstract class Building : Entity, ISelectable, IHoverable
 
     public virtual void OnSelect()
     {
+        isSelected = true;
         if (buildingRenderer != null)
         {
             buildingRenderer.material.color = Color.yellow;
@@ -92,6 +93,7 @@ public abstract class Building : Entity, ISelectable, IHoverable
 
     public virtual void OnDeselect()
     {
+        isSelected = false;
         if (buildingRenderer != null)
         {
             buildingRenderer.material.color = originalColor;

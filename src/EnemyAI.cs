@@ -274,6 +274,9 @@ public class EnemyAI : MonoBehaviour
                     targets.Add(unit);
             }
 
+            targets.Sort((a, b) =>
+                Vector3.Distance(humanBase.transform.position, a.transform.position)
+                    .CompareTo(Vector3.Distance(humanBase.transform.position, b.transform.position)));
             return targets;
         }
 

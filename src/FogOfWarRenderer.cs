@@ -96,9 +96,8 @@ public class FogOfWarRenderer : MonoBehaviour
         ClearTexture(visibilityTextureEnemy, Color.black);
         ClearTexture(exploredTextureEnemy, Color.black);
 
-        // Enemy material is only created here when the player material is unassigned; if the
-        // player one is assigned and the enemy one is not, fogMaterialEnemy stays null and team 2
-        // can never be displayed.
+        // Both materials are created here when the player material is unassigned; an enemy one
+        // left unassigned beside an assigned player one is copied from it below.
         if (fogMaterialPlayer == null)
         {
             Shader shader = Shader.Find("Custom/FogOfWar");
@@ -115,6 +114,7 @@ public class FogOfWarRenderer : MonoBehaviour
                 return;
             }
         }
+        if (fogMaterialEnemy == null) fogMaterialEnemy = new Material(fogMaterialPlayer);
         UpdateMaterial(fogMaterialPlayer, visibilityTexturePlayer, exploredTexturePlayer);
         UpdateMaterial(fogMaterialEnemy, visibilityTextureEnemy, exploredTextureEnemy);
     }
@@ -249,9 +249,16 @@ public class FogOfWarRenderer : MonoBehaviour
         }
 
         drawTexture.Apply();
-        // Both targets receive the same current-frame image, so the explored texture holds only
-        // what is seen now, not an accumulation of past views.
         Graphics.Blit(drawTexture, visTex);
+        // The explored texture keeps every area seen before: this pass's view is laid over it.
+        Color[] seen = drawTexture.GetPixels();
+        RenderTexture.active = expTex;
+        drawTexture.ReadPixels(new Rect(0, 0, textureSize, textureSize), 0, 0);
+        RenderTexture.active = null;
+        Color[] explored = drawTexture.GetPixels();
+        for (int i = 0; i < explored.Length; i++) if (seen[i].r > explored[i].r) explored[i] = seen[i];
+        drawTexture.SetPixels(explored);
+        drawTexture.Apply();
         Graphics.Blit(drawTexture, expTex);
 
         if (team == 1 && fogMaterialPlayer != null) UpdateMaterial(fogMaterialPlayer, visTex, expTex);

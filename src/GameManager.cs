@@ -34,7 +34,7 @@ public class GameManager : MonoBehaviour
     void Awake()
     {
         // A copy that arrives with a reloaded scene destroys itself, so the first instance keeps
-        // its resources and its panel references.
+        // its resources; it takes the copy's panels where its own went with the old scene.
         if (Instance == null)
         {
             Instance = this;
@@ -45,6 +45,8 @@ public class GameManager : MonoBehaviour
         }
         else
         {
+            if (Instance.victoryPanel == null) Instance.victoryPanel = victoryPanel;
+            if (Instance.defeatPanel == null) Instance.defeatPanel = defeatPanel;
             Destroy(gameObject);
         }
     }

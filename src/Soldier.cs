@@ -205,8 +205,8 @@ public class Soldier : BaseUnit
             return;
         }
 
-        // Если цель умерла — сбрасываем приказ атаки
-        if (attackTarget != null && !attackTarget.isAlive)
+        // Если цель умерла или её объект уничтожен — сбрасываем приказ атаки
+        if (hasAttackOrder && (attackTarget == null || !attackTarget.isAlive))
         {
             attackTarget = null;
             isAttacking = false;

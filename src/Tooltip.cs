@@ -55,12 +55,11 @@ public class Tooltip : MonoBehaviour
 
     void Update()
     {
-        // A destroyed target compares equal to null here, so tracking simply stops.
-        if (!isVisible || currentTarget == null)
+        if (!isVisible)
             return;
 
-        // Проверяем что цель всё ещё существует
-        if (!currentTarget.activeInHierarchy)
+        // Проверяем что цель всё ещё существует; a destroyed target compares equal to null
+        if (currentTarget == null || !currentTarget.activeInHierarchy)
         {
             Hide();
             return;

@@ -53,6 +53,12 @@ public class UnitSelector : MonoBehaviour
         borderTexture.Apply();
     }
 
+    void OnDestroy()
+    {
+        Destroy(boxTexture);
+        Destroy(borderTexture);
+    }
+
     void Update()
     {
         UpdateHover();

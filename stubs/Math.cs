@@ -98,6 +98,7 @@ namespace UnityEngine
         public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
         public static float Sin(float f) => (float)Math.Sin(f);
         public static float Cos(float f) => (float)Math.Cos(f);
+        public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
         // Like Unity, halves round to the even neighbour (Math.Round's default).
         public static float Round(float f) => (float)Math.Round(f);
         public static int RoundToInt(float f) => (int)Math.Round(f);

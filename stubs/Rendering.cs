@@ -48,6 +48,8 @@ namespace UnityEngine
             for (int i = 0; i < pixels.Length; i++) pixels[i] = Fit(colors[i]);
         }
 
+        public Color[] GetPixels() => (Color[])pixels.Clone();
+
         public Color GetPixel(int x, int y) => pixels[Math.Clamp(y, 0, height - 1) * width + Math.Clamp(x, 0, width - 1)];
 
         public void Apply() => uploaded = (Color[])pixels.Clone();
