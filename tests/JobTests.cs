@@ -131,11 +131,27 @@ public class JobTests : GameTest
         Wait(0.5f);
         Mouse("click", soldier.transform.position);
         Mouse("rclick", peasant.transform.position);
-        Wait(20f);
+        // It heads straight for the ring around its target, never off the line between them.
+        for (int frame = 0; frame < 60; frame++)
+        {
+            Wait(0.02f);
+            Assert.InRange(soldier.transform.position.z, -0.01f, 0.01f);
+        }
+        Wait(19f);
         Assert.False(peasant.isAlive);
         Corpse corpse = Find<Corpse>("Corpse(Clone)");
         Assert.Equal(new Vector3(8f, 0f, 0f), corpse.transform.position);
         Assert.Equal(100, corpse.meatAmount);
+
+        // An order on a unit whose object is destroyed ends, so the soldier takes on the next enemy.
+        Vector3 at = soldier.transform.position;
+        HumanPeasant gone = Spawn<HumanPeasant>(Find<HumanBase>("HumanBase").workerPrefab, at.x, at.z + 3f);
+        Wait(0.1f);
+        soldier.AttackTarget(gone);
+        Object.Destroy(gone.gameObject);
+        HumanPeasant next = Spawn<HumanPeasant>(Find<HumanBase>("HumanBase").workerPrefab, at.x, at.z - 3f);
+        Wait(3f);
+        Assert.DoesNotContain("HP: 100/", next.GetTooltipText());
     }
 
     [Fact]
@@ -188,9 +204,20 @@ public class JobTests : GameTest
         FogOfWarRenderer fog = FogOfWarRenderer.Instance;
         fog.showDebug = true; // as the program started with --fog-debug
         Vector3 queen = new Vector3(-30f, 0f, 0f), humans = new Vector3(30f, 0f, 0f), far = new Vector3(0f, 0f, 40f);
+        Vector3 seenOnce = new Vector3(0f, 0f, 30f);
+        Scout scout = Spawn<Scout>(Find<Queen>("Queen").scoutPrefab, seenOnce.x, seenOnce.z);
         Wait(0.4f);
         Assert.True(fog.IsPositionVisible(queen, 1) && fog.IsPositionVisible(humans, 2));
         Assert.False(fog.IsPositionVisible(queen, 2) || fog.IsPositionVisible(humans, 1));
+        // Where the scout has been stays explored after it leaves.
+        scout.MoveTo(new Vector3(-25f, 0f, 30f));
+        Wait(3.5f);
+        Assert.False(fog.IsPositionVisible(seenOnce, 1));
+        RenderTexture.active = (RenderTexture)fog.fogMaterialPlayer.GetTexture("_ExploredTexture");
+        Vector2 uv = fog.WorldToUV(seenOnce) * fog.textureSize;
+        var texel = new Texture2D(1, 1);
+        texel.ReadPixels(new Rect(uv.x, uv.y, 1, 1), 0, 0);
+        Assert.True(texel.GetPixel(0, 0).r > 0.5f);
         Program.Command("click 200 695"); // "Туман ИИ"
         Assert.Same(fog.fogMaterialEnemy, fog.GetComponent<MeshRenderer>().material);
         Program.Command("click 330 695"); // "Открыть всё"
