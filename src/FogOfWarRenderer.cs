@@ -371,7 +371,8 @@ public class FogOfWarRenderer : MonoBehaviour
             Graphics.Blit(drawTexture, exploredTextureEnemy);
             UpdateMaterial(fogMaterialEnemy, visibilityTextureEnemy, exploredTextureEnemy);
         }
-        // The next UpdateVisibility pass redraws this team from unit positions.
+        // The next UpdateVisibility pass redraws what this team sees from unit positions; the whole
+        // map stays explored.
         Debug.Log($"[FogOfWar] Вся карта открыта для команды {team}");
     }
 
