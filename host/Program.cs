@@ -145,11 +145,12 @@ public static class Program
             return;
         }
         string team = quad.material == fog.fogMaterialPlayer ? "team 1" : quad.material == fog.fogMaterialEnemy ? "team 2" : "unknown";
-        Color[] pixels = quad.material.GetTexture("_RevealTexture").pixels;
-        float lit = pixels.Count(c => c.r > 0.5f) / (float)pixels.Length;
-        Color[] seen = quad.material.GetTexture("_ExploredTexture").pixels;
-        float explored = seen.Count(c => c.r > 0.5f) / (float)seen.Length;
-        Console.WriteLine(FormattableString.Invariant($"fog: {team}, lit {lit:0.000}, explored {explored:0.000}"));
+        float Share(string texture)
+        {
+            Color[] pixels = quad.material.GetTexture(texture).pixels;
+            return pixels.Count(c => c.r > 0.5f) / (float)pixels.Length;
+        }
+        Console.WriteLine(FormattableString.Invariant($"fog: {team}, lit {Share("_RevealTexture"):0.000}, explored {Share("_ExploredTexture"):0.000}"));
     }
 
     // A plain coloured shape with a collider: the placeholder art of every object in the world.
