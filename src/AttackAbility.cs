@@ -86,7 +86,7 @@ public class AttackAbility : Ability, IAttackAbility
 
         // Расстояние от юнита до центра цели
         float targetRadius = GetTargetRadius(currentTarget);
-        float distToSurface = Vector3.Distance(unit.transform.position, currentTarget.transform.position);
+        float distToCenter = Vector3.Distance(unit.transform.position, currentTarget.transform.position);
         float optimalDist = targetRadius + range;
 
         // Юнит внутри здания — выходим НАРУЖУ
@@ -101,7 +101,7 @@ public class AttackAbility : Ability, IAttackAbility
         }
 
         // Уже в рубеже атаки — стоим и бьём
-        if (hasAngle && Mathf.Abs(distToSurface - optimalDist) < 0.3f)
+        if (hasAngle && Mathf.Abs(distToCenter - optimalDist) < 0.3f)
         {
             if (movement != null && movement.IsMoving())
             {
@@ -117,7 +117,7 @@ public class AttackAbility : Ability, IAttackAbility
         }
 
         // Назначаем персональный угол, если ещё нет
-        if (!hasAngle && Mathf.Abs(distToSurface - optimalDist) < 0.5f)
+        if (!hasAngle && Mathf.Abs(distToCenter - optimalDist) < 0.5f)
         {
             myAngle = GetFreeAngle(currentTarget);
             hasAngle = true;
