@@ -161,7 +161,7 @@ public abstract class BaseBuilding : Building
             Debug.Log($"[BaseBuilding] Создан {unit.entityName} с team = {unit.team}");
 
             // Регистрируем юнит в EnemyAI
-            EnemyAI enemyAI = UnityEngine.Object.FindObjectOfType<EnemyAI>();
+            EnemyAI enemyAI = FindObjectOfType<EnemyAI>();
             if (enemyAI != null && unit.team == 2)
             {
                 enemyAI.RegisterUnit(unit);

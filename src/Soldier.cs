@@ -20,13 +20,11 @@ public class Soldier : BaseUnit
     protected override void Awake()
     {
         // Добавляем компоненты ПЕРЕД вызовом base.Awake()
-        MoveAbility movement = gameObject.AddComponent<MoveAbility>();
-        AttackAbility attackAbility = gameObject.AddComponent<AttackAbility>();
+        moveAbility = gameObject.AddComponent<MoveAbility>();
+        attackAbility = gameObject.AddComponent<AttackAbility>();
 
         // Назначаем ПЕРЕД base.Awake()
-        moveAbility = movement;
-        this.attackAbility = attackAbility;
-        abilities.Add(movement);
+        abilities.Add(moveAbility);
         abilities.Add(attackAbility);
 
         base.Awake();

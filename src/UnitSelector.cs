@@ -340,11 +340,10 @@ public class UnitSelector : MonoBehaviour
         Rect rect = GetScreenRect(startMousePos, endMousePos);
         GUI.DrawTexture(rect, boxTexture);
 
-        float borderW = borderWidth;
-        GUI.DrawTexture(new Rect(rect.x, rect.y, rect.width, borderW), borderTexture);
-        GUI.DrawTexture(new Rect(rect.x, rect.y + rect.height - borderW, rect.width, borderW), borderTexture);
-        GUI.DrawTexture(new Rect(rect.x, rect.y, borderW, rect.height), borderTexture);
-        GUI.DrawTexture(new Rect(rect.x + rect.width - borderW, rect.y, borderW, rect.height), borderTexture);
+        GUI.DrawTexture(new Rect(rect.x, rect.y, rect.width, borderWidth), borderTexture);
+        GUI.DrawTexture(new Rect(rect.x, rect.y + rect.height - borderWidth, rect.width, borderWidth), borderTexture);
+        GUI.DrawTexture(new Rect(rect.x, rect.y, borderWidth, rect.height), borderTexture);
+        GUI.DrawTexture(new Rect(rect.x + rect.width - borderWidth, rect.y, borderWidth, rect.height), borderTexture);
     }
 
     Rect GetScreenRect(Vector3 start, Vector3 end)

@@ -116,12 +116,10 @@ public class Worker : BaseUnit
             return;
         }
         
-        Vector3 queenPosition = queen.transform.position;
-        
         if (moveAbility != null)
         {
             moveAbility.Stop();
-            moveAbility.MoveTo(queenPosition);
+            moveAbility.MoveTo(queen.transform.position);
         }
     }
 
