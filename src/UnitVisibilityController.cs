@@ -7,8 +7,11 @@ using UnityEngine;
 public class UnitVisibilityController : MonoBehaviour
 {
     [Header("Настройки")]
-    public int team = 1;     
-    public bool isBase = false;     public float checkInterval = 0.5f;    private Renderer[] renderers;
+    public int team = 1;
+    public bool isBase = false;
+    public float checkInterval = 0.5f;
+
+    private Renderer[] renderers;
     private Collider[] colliders;
     private float timer;
     private bool wasVisible;

@@ -7,7 +7,8 @@ using UnityEngine;
 public class VisionComponent : MonoBehaviour
 {
     [Header("Обзор")]
-    public float visionRadius = 20f;     public int team = 1;
+    public float visionRadius = 20f;
+    public int team = 1;
 
     void OnDrawGizmosSelected()
     {
