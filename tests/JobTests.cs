@@ -2,7 +2,7 @@ using TMPro;
 using UnityEngine;
 using Xunit;
 
-/// <summary>One test per job of the plan (section 6): the main path, through the scene's own objects.</summary>
+/// <summary>One test per job: the main path, through the scene's own objects.</summary>
 public class JobTests : GameTest
 {
     [Fact]
